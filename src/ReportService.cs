@@ -40,11 +40,10 @@ namespace Elvavex.Core.Reports.Wkhtmltopdf
 			if (reportDefinition.GlobalSettings != null)
 			{
 				var gsDict = (IDictionary<string, object>)reportDefinition.GlobalSettings ?? new Dictionary<string, object>();
-				var settings = new GlobalSettings();
+				var settings = document.GlobalSettings;
 
-				// Paper size and margins are written straight onto the document's settings; every
-				// other key is only converted to the member's type and applied to the local
-				// settings object.
+				// Paper size and margins are read from their own formats; every other key is
+				// converted to the member's type. All are applied to the document's settings.
 				object formatting(MemberInfo mi, object val)
 				{
 					switch (mi.Name)

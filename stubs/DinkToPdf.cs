@@ -7,6 +7,8 @@ namespace DinkToPdf
 
 	public enum PaperKind { Letter, Legal, A3, A4, A5 }
 
+	public enum Orientation { Portrait, Landscape }
+
 	public class PechkinPaperSize
 	{
 		public string Name;
@@ -27,6 +29,7 @@ namespace DinkToPdf
 		public PechkinPaperSize PaperSize { get; set; }
 		public MarginSettings Margins { get; set; }
 		public string Out { get; set; }
+		public Orientation? Orientation { get; set; }
 	}
 
 	public class ObjectSettings
@@ -57,6 +60,7 @@ namespace DinkToPdf
 				info.ArgumentList.Add(FormattableString.Invariant($"{value}{unit}"));
 			}
 			Add("--page-size", settings.PaperSize?.Name);
+			Add("--orientation", settings.Orientation);
 			Add("-T", margins.Top, "mm");
 			Add("-B", margins.Bottom, "mm");
 			Add("-L", margins.Left, "mm");

@@ -27,10 +27,10 @@ namespace Elvavex.Core.Reports.Wkhtmltopdf.Tests
 		public async Task WritesEachPageOnTheReportsPaper()
 		{
 			Assert.NotNull(services.GetService<ReportService>());
-			var pdf = await Report("\"PaperSize\": \"A5\", \"Margins\": { \"Top\": 20 }");
+			var pdf = await Report("\"PaperSize\": \"A5\", \"Orientation\": \"Landscape\", \"Margins\": { \"Top\": 20 }");
 			Assert.StartsWith("%PDF", pdf);
 			Assert.Equal(2, Regex.Matches(pdf, @"/Type /Page\b").Count);
-			Assert.Contains("/MediaBox [0 0 420", pdf);
+			Assert.Contains("/MediaBox [0 0 595", pdf);
 		}
 
 		[Fact]
