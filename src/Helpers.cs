@@ -39,18 +39,17 @@ namespace Elvavex.Helpers
 			{
 				var member = typeof(T).GetMember(pair.Key, BindingFlags.Public | BindingFlags.Instance).FirstOrDefault();
 				if (member is PropertyInfo property)
-					property.SetValue(target, ChangeType(formatting(member, pair.Value), property.PropertyType));
+					property.SetValue(target, formatting(member, pair.Value));
 				else if (member is FieldInfo field)
-					field.SetValue(target, ChangeType(formatting(member, pair.Value), field.FieldType));
+					field.SetValue(target, formatting(member, pair.Value));
 			}
 		}
 
 		/// <summary>
-		/// Converts value to type, or to its underlying type when nullable.
+		/// Converts value to type.
 		/// </summary>
 		public static object ChangeType(object value, Type type)
 		{
-			type = Nullable.GetUnderlyingType(type) ?? type;
 			if (type.IsInstanceOfType(value)) return value;
 			if (type.IsEnum) return Enum.Parse(type, value.ToString());
 			return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);

@@ -113,8 +113,8 @@ namespace Elvavex.Core.Reports.Wkhtmltopdf
 				document.Objects.Add(setting);
 			}
 
-			//If preview is true, we want the PDF in-browser.
-			if (preview) document.GlobalSettings.Out = @"-";
+			//If preview is true, we want the PDF in-browser: in the output stream, not in a file.
+			if (preview) document.GlobalSettings.Out = null;
 
 			// The whole PDF is held in memory before being written to the output stream.
 			byte[] pdfBytes = pdfConverter.Convert(document);

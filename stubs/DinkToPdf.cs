@@ -1,4 +1,5 @@
 // Stand-in for DinkToPdf, which NuGet doesn't serve here: converts through the wkhtmltopdf program.
+// A set Out gets the PDF ("-": standard output) and Convert returns none.
 using System.Diagnostics;
 
 namespace DinkToPdf
@@ -52,7 +53,7 @@ namespace DinkToPdf
 		{
 			var settings = document.GlobalSettings;
 			var margins = settings.Margins ?? new MarginSettings();
-			var info = new ProcessStartInfo("wkhtmltopdf", ["--quiet", "--encoding", "utf-8"]) { RedirectStandardInput = true, RedirectStandardOutput = true };
+			var info = new ProcessStartInfo("wkhtmltopdf", ["--quiet", "--encoding", "utf-8"]) { RedirectStandardInput = true, RedirectStandardOutput = settings.Out == null };
 			void Add(string option, object value, string unit = "")
 			{
 				if (value == null) return;
@@ -75,7 +76,7 @@ namespace DinkToPdf
 				process.StandardInput.Write(html);
 				process.StandardInput.Close();
 				var output = new MemoryStream();
-				process.StandardOutput.BaseStream.CopyTo(output);
+				if (settings.Out == null) process.StandardOutput.BaseStream.CopyTo(output);
 				process.WaitForExit();
 				return output.ToArray();
 			}
