@@ -76,7 +76,7 @@ namespace DinkToPdf
 				process.StandardInput.Write(html);
 				process.StandardInput.Close();
 				var output = new MemoryStream();
-				if (settings.Out == null) process.StandardOutput.BaseStream.CopyTo(output);
+				if (info.RedirectStandardOutput) process.StandardOutput.BaseStream.CopyTo(output);
 				process.WaitForExit();
 				return output.ToArray();
 			}
