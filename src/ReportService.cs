@@ -51,8 +51,8 @@ namespace Elvavex.Core.Reports.Wkhtmltopdf
 						case nameof(settings.PaperSize):
 							// Enum.Parse throws on a name that is not a PaperKind member, so an
 							// unknown paper size fails the whole report.
-							PaperKind papSinze = (PaperKind)Enum.Parse(typeof(PaperKind), val.ToString());
-							document.GlobalSettings.PaperSize = (PechkinPaperSize)papSinze;
+							PaperKind paperSize = (PaperKind)Enum.Parse(typeof(PaperKind), val.ToString());
+							document.GlobalSettings.PaperSize = (PechkinPaperSize)paperSize;
 							return document.GlobalSettings.PaperSize;
 						case nameof(settings.Margins):
 							// Margins arrive as JSON text and must deserialize into
