@@ -57,8 +57,7 @@ namespace Elvavex.Core.Reports.Wkhtmltopdf
 						case nameof(settings.Margins):
 							// Margins arrive as JSON text and must deserialize into
 							// MarginSettings.
-							var margins = JsonSerializer.Deserialize<MarginSettings>(val.ToString());
-							document.GlobalSettings.Margins = margins;
+							document.GlobalSettings.Margins = JsonSerializer.Deserialize<MarginSettings>(val.ToString());
 							return document.GlobalSettings.Margins;
 						default:
 							//Convert from JsonElement in case not specified in above switch-case.
@@ -73,8 +72,7 @@ namespace Elvavex.Core.Reports.Wkhtmltopdf
 							// Nullable members are converted to their underlying type, so a value
 							// for an int? member becomes an int.
 							typ = Nullable.GetUnderlyingType(typ) ?? typ;
-							var Obj = ReflectionHelper.ChangeType(val, typ);
-							return Obj;
+							return ReflectionHelper.ChangeType(val, typ);
 					}
 				}
 
